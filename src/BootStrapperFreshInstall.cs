@@ -107,6 +107,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             // writes is covered by the later ACL pass.
             InstallCertificate();
             _msiUtility.SetFolderPermission();
+            _msiUtility.SetSecureRegistryKeyPermission();
             // Seeds AppSetupInProgress and the default settings before anything else reads them.
             UpdateBootStrapSeedInfo();
             // Blocks synchronously on the async call. A null result leaves installProgramDataDir

@@ -99,6 +99,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                 DeleteAutoUpdateTaskSchedule();
                 _msiUtility.CreateAutoUpdateTaskSchedule();
                 UpdateUpgradeValues();
+                _msiUtility.SetSecureRegistryKeyPermission();
                 // Runs in the background and is not awaited. Folder permissions may still be
                 // changing while the later steps run, and any error inside the task is not seen
                 // here.
