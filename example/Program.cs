@@ -6,8 +6,10 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using Torritix.Client.Framework;
+using Torritix.Client.Framework.Common;
 using Torritix.Client.Framework.Common.PluginSource;
 using Torritix.Client.Framework.Interfaces;
+using Torritix.SupportAssist.Client.AgentContracts;
 using Torritix.SupportAssist.Client.DomainModel;
 using Torritix.SupportAssist.Client.Plugin.BootStrapper;
 using Torritix.SupportAssist.Client.Plugin.Stubs;
@@ -61,13 +63,17 @@ foreach (KeyValuePair<EAppSetting, string> setting in storedSettings)
 {
     dataStore.SaveAppSettingValueAsync(setting.Key, setting.Value).Wait();
 }
-agent.PluginManager.StartPlugins(agent.PluginManager.LoadPluginsFromSources<IAgentPlugin>(
-    new PluginSourcesBuilder<IAgentPlugin>().AddAssembly(typeof(BootStrapper).Assembly.Location).Build()));
-
-if (!eSupport.WaitForStart(TimeSpan.FromMinutes(1)))
+IList<IAgentPlugin> bootStrapperPlugins = agent.PluginManager.LoadPluginsFromSources<IAgentPlugin>(
+    new PluginSourcesBuilder<IAgentPlugin>().AddAssembly(typeof(BootStrapper).Assembly.Location).Build());
+// What the agent reads of a plugin when it loads it.
+foreach (IAgentPlugin plugin in bootStrapperPlugins)
 {
-    Console.WriteLine("eSupport was not started within a minute.");
+    AgentPluginInfo info = plugin.GetAgentPluginInfo();
+    Console.WriteLine($"Plugin: {info.PluginName} {info.PluginVersion}, id {info.PluginGuid}, enabled {info.PluginEnabled}, service type {(plugin as ISupportAssistPluginType)?.GetServiceTypeAsync().Result}");
 }
+agent.PluginManager.StartPlugins(bootStrapperPlugins);
+
+bool eSupportStarted = eSupport.WaitForStart(TimeSpan.FromMinutes(1));
 foreach (string eventName in scheduler.Registrations.Keys.ToList())
 {
     Console.WriteLine("Raising " + eventName);
@@ -106,6 +112,8 @@ foreach (KeyValuePair<string, SchedulerConfiguration> registration in scheduler.
 {
     Console.WriteLine($"  {registration.Key}: {registration.Value.PrimaryTriggerCondition} every {registration.Value.TimeIntervalInMinutes} min, event {registration.Value.EventId} {registration.Value.EventSource}");
 }
+Console.WriteLine("Warranty calls: " + ((WarrantyStub)agent.PluginManager.GetPlugin(typeof(WarrantyStub))).Calls);
+Console.WriteLine("eSupport started: " + eSupportStarted);
 Console.WriteLine("Plugin loads asked of the agent:");
 foreach (IReadOnlyList<string> sources in ((PluginManager)agent.PluginManager).LoadedSources)
 {
