@@ -118,7 +118,9 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                     taskXmlFile = Environment.GetEnvironmentVariable("TMP", EnvironmentVariableTarget.Machine);
                 }
 
-                taskXmlFile = Path.Combine(taskXmlFile, "AutoUpdateScheduler.xml");
+                // A new, unguessable name in the shared folder, so no other user can create or
+                // replace the file before SCHTASKS reads it.
+                taskXmlFile = Path.Combine(taskXmlFile, $"AutoUpdateScheduler-{Guid.NewGuid():N}.xml");
 
                 // This always returns true. A failure to write the file surfaces as an exception
                 // caught below, never as false.
@@ -136,6 +138,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                     var result = _launcher.StartProcess(Path.Combine(Environment.SystemDirectory, "SCHTASKS.exe"), schedulerToolArgs, true) == 0 ? "Success" : "Failed";
 
                     _logger.Info("Creation of Auto Update Workflow Task Status " + result);
+                    File.Delete(taskXmlFile);
                 }
             }
             catch (Exception exception)
@@ -244,7 +247,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(taskType));
             // The file is written as UTF-16 and, with Encoding.Unicode, starts with a byte-order
             // mark. This matches the encoding the serializer declares in the XML header.
-            using (TextWriter writer = new StreamWriter(autoUpdateSchedulerXmlFile, false, Encoding.Unicode))
+            using (TextWriter writer = new StreamWriter(new FileStream(autoUpdateSchedulerXmlFile, FileMode.CreateNew), Encoding.Unicode))
             {
                 xmlSerializer.Serialize(writer, task);
             }

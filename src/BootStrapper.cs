@@ -139,6 +139,10 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         /// </summary>
         public void OnStopPlugin()
         {
+            StopRegistryEventTimer();
+            watcher?.Stop();
+            watcher?.Dispose();
+            watcher = null;
             _logger.Info("Service Configuration MSI Plugin Stopped");
         }
 
@@ -247,10 +251,10 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             var pluginCount = ((IPluginManagerExposer)_agent).PluginManager.Count;
             // Fewer than 20 plugins is taken to mean some plugins were skipped, so loading is
-            // repeated. Since LoadPlugins starts plugins again, this repeats while the count stays
-            // under 20.
+            // repeated once; the handler is removed first, as LoadPlugins starts plugins again.
             if (pluginCount < 20)
             {
+                ((IPluginManagerExposer)_agent).PluginManager.PluginsStarted -= PluginManager_PluginsStarted;
                 _logger.Info($"Retrying plugin load during MSP installation, the count of the plugin is {pluginCount}");
                 LoadPlugins();
             }
@@ -310,7 +314,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             // The 64-bit view is opened so the hive name used in the query matches the native
             // registry.
-            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            using RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             try
             {
                 // WQL needs doubled backslashes in the key path, which is why each separator is
@@ -349,6 +353,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             // Each registry event makes a new timer; the watcher is disposed right after, so
             // normally only one is created.
+            StopRegistryEventTimer();
             _postRegistryEventTimer = new SystemTimer();
             // Waits 30000 ms, i.e. 30 seconds, after FullPackageInstalled changes before loading
             // plugins.
@@ -367,12 +372,17 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         [ExcludeFromCodeCoverage]
         private void OnTimerElapsedEvent(Object sender, ElapsedEventArgs e)
         {
-            // This path does not take _syncObject or check isMspPluginLoaded, unlike the event-log
-            // path.
-            StopRegistryEventTimer();
-            // Not awaited, so a failure to unregister is not observed here.
-            Scheduler.UnRegisterAsync("RegisterForMSPInstallEvent");
-            LoadMspPlugins();
+            // Takes the same lock and flag as the event-log path, so only one of them loads.
+            lock (_syncObject)
+            {
+                StopRegistryEventTimer();
+                if (!isMspPluginLoaded)
+                {
+                    // Not awaited, so a failure to unregister is not observed here.
+                    Scheduler.UnRegisterAsync("RegisterForMSPInstallEvent");
+                    LoadMspPlugins();
+                }
+            }
         }
 
         [ExcludeFromCodeCoverage]

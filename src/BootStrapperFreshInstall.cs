@@ -144,10 +144,8 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             try
             {
                 _logger.Info("UpdateFreshInstallValues method started.");
-                // These two saves are neither awaited nor observed. Their failures do not reach
-                // this catch, and their completion order is not guaranteed.
-                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppUpgradeInProgress, "false");
-                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppNewInstall, "true");
+                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppUpgradeInProgress, "false").ConfigureAwait(false).GetAwaiter().GetResult();
+                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppNewInstall, "true").ConfigureAwait(false).GetAwaiter().GetResult();
 
                 _registryUtility.SetPropertyValue(ERegistryKey.IsDetailedSystemInformationRequired.ToString(), "false");
                 // Records the launch time as a Unix timestamp taken from local time.

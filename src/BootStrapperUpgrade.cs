@@ -133,10 +133,9 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             {
                 _logger.Info("UpdateUpgradeValues method started.");
 
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppNewInstall, "false");
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppUpgradeInProgress, "true");
-                // Not awaited, like the other saves in this group.
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.SupportAssistRebrandScenario, "true");
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppNewInstall, "false").ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.AppUpgradeInProgress, "true").ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.SupportAssistRebrandScenario, "true").ConfigureAwait(false).GetAwaiter().GetResult();
                 _registryUtility.SetPropertyValue(ERegistryKey.LastLaunchTime.ToString(), DateTime.Now.ToUnixTimeStamp().ToString());
 
                 CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsCommercialMsi, "false".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
@@ -159,7 +158,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                 return;
             }
 
-            CentralDataStore.SaveAppSettingValueAsync(EAppSetting.FullSystemInfo_LastUpdateInUTC, string.Empty);
+            CentralDataStore.SaveAppSettingValueAsync(EAppSetting.FullSystemInfo_LastUpdateInUTC, string.Empty).ConfigureAwait(false).GetAwaiter().GetResult();
         }
 
         private void UpgradeDB()
@@ -178,9 +177,15 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             string SADstoreFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"PCDr");
             if (Directory.Exists(SADstoreFilePath))
             {
-                // Deletes the folder recursively with no catch, so a locked file makes this method
-                // throw.
-                Directory.Delete(SADstoreFilePath, true);
+                // A locked file is only logged, so the upgrade steps after this one still run.
+                try
+                {
+                    Directory.Delete(SADstoreFilePath, true);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("UpgradeDB: " + ex.Message);
+                }
             }
         }
 
@@ -277,8 +282,9 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                 }
 
                 //Commercial registry entries
-                if (_registryUtility.GetBaseRegistryValue().OpenSubKey(@"Software\Torritix\SupportAssistBusinessClient", true) is not null)
+                if (_registryUtility.GetBaseRegistryValue().OpenSubKey(@"Software\Torritix\SupportAssistBusinessClient", true) is { } commercialKey)
                 {
+                    commercialKey.Dispose();
                     // throwOnMissingSubKey is false, so a key removed since the check is not an
                     // error.
                     _registryUtility.GetBaseRegistryValue().DeleteSubKeyTree(@"Software\Torritix\SupportAssistBusinessClient", false);

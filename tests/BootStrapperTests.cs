@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -119,14 +120,25 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper.Tests
         }
 
         [Fact]
-        public void UpgradeFrom311LeavesTheRegistryProxy()
+        public void UpgradeFrom311LeavesTheRegistryProxyAndGoesOnPastALockedOldDataFolder()
         {
             InstallInHostFolder("3.11.0");
             _host.Registry.SetPropertyValue(ERegistryKey.IsUpgrade.ToString(), "true");
             _host.Registry.SetPropertyValue(ERegistryKey.ProxyAddress.ToString(), "proxy.test");
             _host.Registry.SetPropertyValue(ERegistryKey.ProxyPort.ToString(), "8080");
-
-            _host.StartBootStrapper();
+            string oldDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PCDr");
+            string lockedFile = Path.Combine(Directory.CreateDirectory(oldDataFolder).FullName, "locked");
+            File.WriteAllText(lockedFile, "");
+            Chattr("+i", lockedFile);
+            try
+            {
+                _host.StartBootStrapper();
+            }
+            finally
+            {
+                Chattr("-i", lockedFile);
+                Directory.Delete(oldDataFolder, true);
+            }
 
             Assert.Null(_host.DataStore.Proxy);
             Assert.Equal("true", Setting(EAppSetting.AppUpgradeInProgress));
@@ -226,7 +238,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper.Tests
         [Theory]
         [InlineData(1, true)]
         [InlineData(14, false)]
-        public void PluginsStartedAfterTheMspLoadRetryWhileFewerThan20AreLoaded(int pluginsStarted, bool loadsAgain)
+        public void PluginsStartedAfterTheMspLoadRetryOnceWhileFewerThan20AreLoaded(int pluginsStarted, bool loadsAgain)
         {
             InstallInHostFolder();
             _host.StartBootStrapper();
@@ -234,8 +246,19 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper.Tests
             int loadsBefore = _host.PluginManager.LoadedSources.Count;
 
             _host.Agent.PluginManager.StartPlugins(Enumerable.Range(0, pluginsStarted).Select(_ => new IdlePlugin()).ToList());
+            _host.Agent.PluginManager.StartPlugins(Enumerable.Range(0, pluginsStarted).Select(_ => new IdlePlugin()).ToList());
 
             Assert.Equal(loadsBefore + (loadsAgain ? 1 : 0), _host.PluginManager.LoadedSources.Count);
+        }
+
+        /// <summary>
+        /// Sets or clears the immutable attribute, the way a file is held locked here.
+        /// </summary>
+        private static void Chattr(string attribute, string path)
+        {
+            using Process chattr = Process.Start("chattr", new[] { attribute, path });
+            chattr.WaitForExit();
+            Assert.Equal(0, chattr.ExitCode);
         }
 
         private static string FindCheckoutFolder()
