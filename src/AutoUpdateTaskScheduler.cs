@@ -128,11 +128,8 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
 
                 if (isSchedulerXmlCreated)
                 {
-                    // Set task name
-                    string taskName = AutoUpdateScheduledTaskName;
-
                     // create arguments to run scheduler task tool with xml file
-                    string schedulerToolArgs = $"/Create /XML \"{taskXmlFile}\" /TN \"{taskName}\"";
+                    string schedulerToolArgs = $"/Create /XML \"{taskXmlFile}\" /TN \"{AutoUpdateScheduledTaskName}\"";
 
                     // start scheduler task tool at given path
                     var result = _launcher.StartProcess(Path.Combine(Environment.SystemDirectory, "SCHTASKS.exe"), schedulerToolArgs, true) == 0 ? "Success" : "Failed";

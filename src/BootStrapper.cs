@@ -78,8 +78,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             get
             {
-                var plugin = _pluginResolver.GetInternalPlugin(_agent, typeof(IScheduler));
-                return plugin as IScheduler;
+                return _pluginResolver.GetInternalPlugin(_agent, typeof(IScheduler)) as IScheduler;
             }
         }
 
@@ -87,8 +86,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             get
             {
-                var plugin = _pluginResolver.GetInternalPlugin(_agent, typeof(ICentralDataStore));
-                return plugin as ICentralDataStore;
+                return _pluginResolver.GetInternalPlugin(_agent, typeof(ICentralDataStore)) as ICentralDataStore;
             }
         }
         private readonly ILogger _logger;
@@ -182,10 +180,9 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             {
                 // Read registry value to know what kind of MSI triggered, Fresh or Upgrade
 
-                var registryUtility = _registryUtility;
                 // A missing or unparsable IsUpgrade value is treated by GetBoolValueFromString,
                 // and only true selects the upgrade path; anything else runs fresh-install setup.
-                var isUpgradeKey = registryUtility.GetPropertyValue(ERegistryKey.IsUpgrade.ToString());
+                var isUpgradeKey = _registryUtility.GetPropertyValue(ERegistryKey.IsUpgrade.ToString());
                 var isUpgrade = ExtensionUtility.GetBoolValueFromString(isUpgradeKey);
                 _logger.Debug($"isUpgrade from BootStrapper = : {isUpgrade}");
 
@@ -404,8 +401,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             try
             {
-                var registryUtility = _registryUtility;
-                var isFullPackageInstalledKey = registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
+                var isFullPackageInstalledKey = _registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
                 var isFullPackageInstalled = ExtensionUtility.GetBoolValueFromString(isFullPackageInstalledKey);
                 if (!isFullPackageInstalled)
                 {
@@ -430,8 +426,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             try
             {
-                var registryUtility = _registryUtility;
-                var isFullPackageInstalledKey = registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
+                var isFullPackageInstalledKey = _registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
                 var isFullPackageInstalled = ExtensionUtility.GetBoolValueFromString(isFullPackageInstalledKey);
                 if (!isFullPackageInstalled)
                 {
@@ -458,8 +453,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
         {
             try
             {
-                var registryUtility = _registryUtility;
-                var isFullPackageInstalledKey = registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
+                var isFullPackageInstalledKey = _registryUtility.GetPropertyValue(ERegistryKey.FullPackageInstalled.ToString());
                 var isFullPackageInstalled = ExtensionUtility.GetBoolValueFromString(isFullPackageInstalledKey);
                 // The registry is re-read on every trigger, so the upgrade stops as soon as
                 // FullPackageInstalled becomes true.

@@ -130,7 +130,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
             try
             {
                 // The result is discarded, so the call is made only for its side effects.
-                var result = Warranty.GetWarrantyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
+                Warranty.GetWarrantyAsync().ConfigureAwait(false).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
@@ -172,11 +172,11 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                     CentralDataStore.SaveProxyAsync(new Proxy() { ProxyOption = EProxyOption.None }).GetAsyncResult();
                 }
 
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionAppMetricsOn, "true".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionPerfmonMetricsOn, "true".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionWindowsEventLogsOn, "true".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionAppMetricsOn, "true").ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionPerfmonMetricsOn, "true").ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsDataCollectionWindowsEventLogsOn, "true").ConfigureAwait(false).GetAwaiter().GetResult();
                 _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.DriverScanSupportingSystem, EDriverScanSupport.Unknown.ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
-                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsCommercialMsi, "false".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
+                _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsCommercialMsi, "false").ConfigureAwait(false).GetAwaiter().GetResult();
                 // An exception here skips the remaining saves, including InstallationTime, because
                 // they share one try block.
                 bool isDataCollectionOnPolicyFetched = PolicyManager.GetFeatureStateAsync(EFeatureName.ManageRemediationPolicy).GetAsyncResult();

@@ -138,7 +138,7 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                 _ = CentralDataStore.SaveAppSettingValueAsync(EAppSetting.SupportAssistRebrandScenario, "true").ConfigureAwait(false).GetAwaiter().GetResult();
                 _registryUtility.SetPropertyValue(ERegistryKey.LastLaunchTime.ToString(), DateTime.Now.ToUnixTimeStamp().ToString());
 
-                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsCommercialMsi, "false".ToString()).ConfigureAwait(false).GetAwaiter().GetResult();
+                CentralDataStore.SaveAppSettingValueAsync(EAppSetting.IsCommercialMsi, "false").ConfigureAwait(false).GetAwaiter().GetResult();
 
                 // Only writes a value when none exists. It then stores an empty string, so the key
                 // exists but holds no date.
