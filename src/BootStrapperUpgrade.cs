@@ -174,13 +174,13 @@ namespace Torritix.SupportAssist.Client.Plugin.BootStrapper
                 WebRequest.DefaultWebProxy = ProxyUtility.ConvertProxyToWebProxy(CentralDataStore.GetProxyAsync().GetAsyncResult());
             }
 
-            string SADstoreFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"PCDr");
-            if (Directory.Exists(SADstoreFilePath))
+            string pcdrFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"PCDr");
+            if (Directory.Exists(pcdrFolderPath))
             {
                 // A locked file is only logged, so the upgrade steps after this one still run.
                 try
                 {
-                    Directory.Delete(SADstoreFilePath, true);
+                    Directory.Delete(pcdrFolderPath, true);
                 }
                 catch (Exception ex)
                 {
